@@ -146,10 +146,10 @@ namespace WalkMateNumber
                 // the full memory size is reported as stored.
                 int evcount = em.Address / 8;
                 // Battery state comes from the last written event, 8 bytes before the marker.
-                // After a wrap at address 0 it is read at 32767. Without overflow and at address 0
-                // there are no events, so the state stays Unknown.
+                // After a wrap at address 0 it is the last event of the memory. Without overflow
+                // and at address 0 there are no events, so the state stays Unknown.
                 if (em.Overflow)
-                    ds1 = a.ReadBatteryState((em.Address == 0) ? (ushort)32767 : (ushort)(em.Address - 8), ds.MaskFlag);
+                    ds1 = a.ReadBatteryState((em.Address == 0) ? (ushort)(memsize * 8 - 8) : (ushort)(em.Address - 8), ds.MaskFlag);
                 else
                     if (em.Address != 0)
                         ds1 = a.ReadBatteryState((ushort)(em.Address - 8), ds.MaskFlag);
