@@ -194,9 +194,9 @@ namespace WalkMateNumber
                 // indexes 0 to 6, so the extra byte does no harm.
                 DeviceClockState readstate = new DeviceClockState(LBUSOperations.ReadI2C.Result(_sd, ClockAddress, 0x10));
                 var diffvalue = state.ClockValue.Subtract(readstate.ClockValue);
-                // The result is true if the device clock is behind the requested time by less than
-                // a minute, or is ahead of it by any amount, since the difference is signed.
-                return diffvalue.TotalSeconds < 60;
+                // The result is true if the device clock differs from the requested time by less
+                // than a minute either way.
+                return Math.Abs(diffvalue.TotalSeconds) < 60;
             }
         }
 

@@ -73,8 +73,9 @@ namespace WalkMateNumber
                     {
                         _instance.Cancel();
                     }
-                    // Gives the loop thread time to see the cancellation before it is aborted.
-                    Thread.Sleep(_port.WriteTimeout * 2);
+                    // Gives the loop thread time to see the cancellation before it is aborted. The
+                    // timeout stays infinite (-1) until the port is first opened.
+                    Thread.Sleep(Math.Max(_port.WriteTimeout * 2, 0));
                     if (_lifecycle != null && _lifecycle.ThreadState != ThreadState.Stopped)
                         _lifecycle.Abort();
                     if (_port != null && _port.IsOpen)

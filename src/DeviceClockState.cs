@@ -162,6 +162,8 @@ namespace WalkMateNumber
                     int second = BitwiseByteOperations.BCDToInt(_state[2]);
                     int minute = BitwiseByteOperations.BCDToInt(_state[3]);
                     int hour = BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_state[4], 0x3F));
+                    // In 12-hour mode (bit 7) 12 o'clock counts as 0, and bit 6 set means PM.
+                    if (BitwiseByteOperations.GetBit(_state[4], 7)) hour %= 12;
                     if (BitwiseByteOperations.GetMaskedValue(_state[4], 0xC0) == 0x03)
                     {
                         hour += 12;
@@ -173,8 +175,10 @@ namespace WalkMateNumber
                     // used.
                     if (!BitwiseByteOperations.GetBit(_state[0], 3))
                     {
-                        int q = year;
-                        while (!DateTime.IsLeapYear(q) && BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_state[5], 0xC0)) > year - q) q -= 1;
+                        // The latest year not after the current one whose last leap year lies
+                        // the stored offset before it.
+                        int q = year - BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_state[5], 0xC0));
+                        while (!DateTime.IsLeapYear(q)) q -= 1;
                         year = q + BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_state[5], 0xC0));
                     }
                     int month = BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_state[6], 0x1F));
@@ -200,8 +204,9 @@ namespace WalkMateNumber
                     // Bit 7 selects 12-hour mode, which is kept from the state read from the
                     // device.
                     int hourflag = BitwiseByteOperations.GetBit(_state[4], 7) ? 1 : 0;
-                    int pmflag = hour > 12 ? 1 : 0;
+                    int pmflag = hour > 11 ? 1 : 0;
                     if (hourflag > 0 && pmflag > 0) hour -= 12;
+                    if (hourflag > 0 && hour == 0) hour = 12;
                     BitwiseByteOperations.SetMaskedValue(ref _state[4], 0x3F, BitwiseByteOperations.IntToBCD(hour));
                     if (hourflag > 0)
                         BitwiseByteOperations.SetMaskedValue(ref _state[4], 0xC0, (byte)((hourflag << 1) | pmflag));

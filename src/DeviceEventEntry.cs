@@ -24,7 +24,9 @@ namespace WalkMateNumber
             {
                 int minute = BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[4], 0x7F));
                 int hour = BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[5], 0x3F));
-                // Top bits 11 mean 12-hour mode, PM, so 12 is added.
+                // Top bits 11 mean 12-hour mode, PM, so 12 is added. In 12-hour mode 12 o'clock
+                // counts as 0.
+                if (BitwiseByteOperations.GetBit(_data[5], 7)) hour %= 12;
                 if (BitwiseByteOperations.GetMaskedValue(_data[5], 0xC0) == 0x03)
                 {
                     hour += 12;
@@ -32,12 +34,13 @@ namespace WalkMateNumber
                 int day = BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[6], 0x3F));
 
                 // The device stores only the year offset from a leap year. The full year is
-                // rebuilt relative to the current year.
+                // rebuilt relative to the current year. As in DeviceClockState.ClockValue, a set
+                // mask flag means the year bits are ignored and the current year is used.
                 int year = DateTime.UtcNow.Year;
-                if (_maskflag)
+                if (!_maskflag)
                 {
-                    int q = year;
-                    while (!DateTime.IsLeapYear(q) && BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[6], 0xC0)) > year - q) q -= 1;
+                    int q = year - BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[6], 0xC0));
+                    while (!DateTime.IsLeapYear(q)) q -= 1;
                     year = q + BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[6], 0xC0));
                 }
                 int month = BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[7], 0x1F));

@@ -100,7 +100,7 @@ namespace WalkMateNumber
                 if (answer != null && answer.Length == 1 && answer[0] == checksum)
                 {
                     if (verify)
-                        return ReadEEPROM.Result(method, address, (byte)data.Length).Take(data.Length).SequenceEqual(data) ? answer : null;
+                        return ReadEEPROM.Result(method, address, (byte)data.Length)?.Take(data.Length).SequenceEqual(data) == true ? answer : null;
                     else return answer;
                 }
                 return null;
@@ -149,7 +149,7 @@ namespace WalkMateNumber
                 if (answer != null && answer.Length == 1 && answer[0] == checksum)
                 {
                     if (verify)
-                        return ReadI2C.Result(method, address, (byte)data.Length).Take(data.Length).SequenceEqual(data) ? answer : null;
+                        return ReadI2C.Result(method, address, (byte)data.Length)?.Take(data.Length).SequenceEqual(data) == true ? answer : null;
                     else return answer;
                 }
                 return null;

@@ -361,8 +361,8 @@ namespace WalkMateNumber
 
         /// <summary>
         /// Ports are released on a separate thread because taking the _ports lock could wait for a
-        /// long device operation. Setting the counter to 0 makes the Connect handlers ignore late
-        /// events.
+        /// long device operation. Setting the counter above 0 makes the Connect handlers ignore late
+        /// events and keeps DetectLoop from scanning again before it stops.
         /// </summary>
         private void MainForm_FormClosed(object sender, FormClosedEventArgs e)
         {
@@ -370,7 +370,7 @@ namespace WalkMateNumber
             new Thread(new ThreadStart(
                 ()=>
                 {
-                    Interlocked.Exchange(ref _changecnt, 0);
+                    Interlocked.Exchange(ref _changecnt, int.MaxValue);
                     lock (_ports)
                     {
                         foreach (var item in _ports)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 
 namespace WalkMateNumber
@@ -94,6 +95,37 @@ namespace WalkMateNumber
             state.RawData[6] = 0x13;
             Assert.Throws<ArgumentOutOfRangeException>(() => state.ClockValue);
         }
+
+        [Fact]
+        public void YearOffsetGivesTheLatestSuchYearUpToNow()
+        {
+            // Смещение 0-3 от високосного года: последний год не позже текущего с этим смещением.
+            int now = DateTime.UtcNow.Year;
+            for (int offset = 0; offset < 4; offset++)
+            {
+                int year = Enumerable.Range(now - 3, 4).Single(y => y % 4 == offset);
+                var state = new DeviceClockState(new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, (byte)(offset << 6 | 0x15), 0x03 });
+                Assert.Equal(year, state.ClockValue.Year);
+                var entry = new DeviceEventEntry(new byte[] { 0, 0, 0, 0, 0x30, 0x09, (byte)(offset << 6 | 0x15), 0x03 }, false);
+                Assert.Equal(year, entry.DateTime.Year);
+            }
+        }
+
+        [Fact]
+        public void TwelveHourModeKeepsNoonAndMidnight()
+        {
+            // Бит 7 - 12-часовой режим, бит 6 - после полудня: полдень 12 PM (0xD2), полночь 12 AM (0x92).
+            var state = new DeviceClockState(new byte[] { 0x08, 0x00, 0x00, 0x00, 0x80, 0x15, 0x03 });
+            state.ClockValue = new DateTime(DateTime.UtcNow.Year, 3, 15, 12, 30, 0);
+            Assert.Equal(0xD2, state.RawData[4]);
+            Assert.Equal(12, state.ClockValue.Hour);
+            state.ClockValue = new DateTime(DateTime.UtcNow.Year, 3, 15, 0, 30, 0);
+            Assert.Equal(0x92, state.RawData[4]);
+            Assert.Equal(0, state.ClockValue.Hour);
+
+            Assert.Equal(12, new DeviceEventEntry(new byte[] { 0, 0, 0, 0, 0x30, 0xD2, 0x15, 0x03 }, true).DateTime.Hour);
+            Assert.Equal(0, new DeviceEventEntry(new byte[] { 0, 0, 0, 0, 0x30, 0x92, 0x15, 0x03 }, true).DateTime.Hour);
+        }
     }
 
     public class DeviceEventEntryTests
@@ -101,7 +133,8 @@ namespace WalkMateNumber
         [Fact]
         public void EventBytesGiveKeyTimeAndFlags()
         {
-            var entry = new DeviceEventEntry(new byte[] { 0x78, 0x56, 0x34, 0x12, 0x80 | 0x30, 0x09, 0x15, 0x03 }, false);
+            // Флаг маски: биты года не учитываются, год текущий.
+            var entry = new DeviceEventEntry(new byte[] { 0x78, 0x56, 0x34, 0x12, 0x80 | 0x30, 0x09, 0x15, 0x03 }, true);
             Assert.Equal(0x12345678u, entry.KeyNumber);
             Assert.True(entry.BatteryLow);
             Assert.False(entry.CaseOpened);
