@@ -27,7 +27,7 @@ namespace WalkMateNumber
         #region Поля
 
         protected internal bool _active;
-        protected internal CancellationTokenSource _instance;
+        protected internal CancellationTokenSource _lifecyclecancel;
         protected internal Guid? _devicetag;
         protected internal int? _devicenum;
         protected internal bool _deviceprocessed;
@@ -204,9 +204,9 @@ namespace WalkMateNumber
         {
             lock (_exchangelock)
             {
-                byte[] a = LBUSOperations.ReadEEPROM.Result(_sd, 0x06, 0x02);
-                if (a == null) throw new InvalidOperationException();
-                return new EventMarker(a);
+                byte[] data = LBUSOperations.ReadEEPROM.Result(_sd, 0x06, 0x02);
+                if (data == null) throw new InvalidOperationException();
+                return new EventMarker(data);
             }
         }
 
@@ -224,11 +224,11 @@ namespace WalkMateNumber
             {
                 // Byte 8 holds the size in pages of 32 bytes times 8. For example, 16 gives
                 // 16*32*8 = 4096. The result is truncated to ushort, so 256 or more wraps.
-                ushort a = (ushort)((int)LBUSOperations.ReadEEPROM.Result(_sd, 0x08, 0x01)[0] * MemoryPageSize * 8);
+                ushort memsize = (ushort)((int)LBUSOperations.ReadEEPROM.Result(_sd, 0x08, 0x01)[0] * MemoryPageSize * 8);
                 // A probe read at the computed size must answer, or the size is rejected.
-                if (LBUSOperations.ReadI2C.Result(_sd, a, 0x01) == null)
+                if (LBUSOperations.ReadI2C.Result(_sd, memsize, 0x01) == null)
                     throw new InvalidOperationException();
-                return a;
+                return memsize;
             }
         }
 

@@ -7,16 +7,16 @@ namespace WalkMateNumber
     {
         #region Поля
 
-        private AdapterEventType t;
-        private byte[] d;
+        private AdapterEventType _type;
+        private byte[] _data;
 
         #endregion
 
 
         #region Свойства
 
-        internal AdapterEventType EventType { get { return t; } }
-        internal byte[] Data { get { return d; } }
+        internal AdapterEventType EventType { get { return _type; } }
+        internal byte[] Data { get { return _data; } }
 
         #endregion
 
@@ -25,8 +25,8 @@ namespace WalkMateNumber
 
         internal AdapterEventArgs(AdapterEventType type, byte[] data)
         {
-            t = type;
-            d = data;
+            _type = type;
+            _data = data;
         }
 
         #endregion

@@ -46,10 +46,10 @@ namespace WalkMateNumber
         /// </summary>
         internal static void SetMaskedValue(ref byte target, byte mask, byte value)
         {
-            byte q = mask;
-            while ((q & 0x01) == 0x00)
+            byte shiftmask = mask;
+            while ((shiftmask & 0x01) == 0x00)
             {
-                q >>= 1;
+                shiftmask >>= 1;
                 value <<= 1;
             }
             target = (byte)((value & mask) | (target & ~mask));

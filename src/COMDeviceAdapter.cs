@@ -13,7 +13,7 @@ namespace WalkMateNumber
         #region Поля
 
         private SerialPort _port;
-        private int _rc;
+        private int _idlecnt;
 
         #endregion
 
@@ -56,7 +56,7 @@ namespace WalkMateNumber
         {
             // Each incoming chunk resets the idle counter, so CommandResult waits until the line
             // has been quiet for the read timeout.
-            if (e.EventType == SerialData.Chars) Interlocked.Exchange(ref _rc, 0x00);
+            if (e.EventType == SerialData.Chars) Interlocked.Exchange(ref _idlecnt, 0x00);
         }
 
         #endregion
@@ -69,9 +69,9 @@ namespace WalkMateNumber
             switch (a)
             {
                 case false:
-                    if (_instance != null && !_instance.IsCancellationRequested)
+                    if (_lifecyclecancel != null && !_lifecyclecancel.IsCancellationRequested)
                     {
-                        _instance.Cancel();
+                        _lifecyclecancel.Cancel();
                     }
                     // Gives the loop thread time to see the cancellation before it is aborted. The
                     // timeout stays infinite (-1) until the port is first opened.
@@ -99,9 +99,9 @@ namespace WalkMateNumber
                     }
                     break;
                 case true:
-                    _instance = new CancellationTokenSource();
-                    // The lambda reads _instance when it runs, not when it is created.
-                    _lifecycle = new Thread(() => LifeCycle(_instance.Token, _port));
+                    _lifecyclecancel = new CancellationTokenSource();
+                    // The lambda reads _lifecyclecancel when it runs, not when it is created.
+                    _lifecycle = new Thread(() => LifeCycle(_lifecyclecancel.Token, _port));
                     _lifecycle.Start();
                     break;
             }
@@ -114,17 +114,17 @@ namespace WalkMateNumber
 
         private void LifeCycle(CancellationToken token, SerialPort port)
         {
-            int sw1 = 0x00;
-            int sw2 = 0x00;
+            int opencnt = 0x00;
+            int pingcnt = 0x00;
 
             while (!token.IsCancellationRequested)
             {
                 #region Включение порта
 
                 // The counters run on a 100 ms tick, so each check runs about once every 11 ticks.
-                if (sw1 > 9)
+                if (opencnt > 9)
                 {
-                    sw1 = 0x00;
+                    opencnt = 0x00;
                     lock (_activelock)
                     {
                         if (_active)
@@ -157,15 +157,15 @@ namespace WalkMateNumber
                         }
                     }
                 }
-                else sw1++;
+                else opencnt++;
 
                 #endregion
 
                 #region Проверка связи с устройством
 
-                if (sw2 > 9)
+                if (pingcnt > 9)
                 {
-                    sw2 = 0x00;
+                    pingcnt = 0x00;
                     lock (_activelock)
                     {
                         if (_active && port.IsOpen)
@@ -207,7 +207,7 @@ namespace WalkMateNumber
                         }
                     }
                 }
-                else sw2++;
+                else pingcnt++;
 
                 #endregion
 
@@ -241,14 +241,14 @@ namespace WalkMateNumber
             _port.Parity = Parity.Mark;
             _port.Write(command, 1, command.Length - 1);
 
-            Interlocked.Exchange(ref _rc, 0x00);
-            int md = _port.ReadTimeout / 10;
+            Interlocked.Exchange(ref _idlecnt, 0x00);
+            int idlelimit = _port.ReadTimeout / 10;
             // Waits about 400 ms with no new data. Arrival does not end the wait, so every command
             // costs at least that long.
-            while (_rc < md)
+            while (_idlecnt < idlelimit)
             {
                 Thread.Sleep(10);
-                Interlocked.Increment(ref _rc);
+                Interlocked.Increment(ref _idlecnt);
             }
 
             // Returns whatever has arrived, which may be empty. Callers check length and checksum.

@@ -177,9 +177,9 @@ namespace WalkMateNumber
                     {
                         // The latest year not after the current one whose last leap year lies
                         // the stored offset before it.
-                        int q = year - BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_state[5], 0xC0));
-                        while (!DateTime.IsLeapYear(q)) q -= 1;
-                        year = q + BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_state[5], 0xC0));
+                        int leapyear = year - BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_state[5], 0xC0));
+                        while (!DateTime.IsLeapYear(leapyear)) leapyear -= 1;
+                        year = leapyear + BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_state[5], 0xC0));
                     }
                     int month = BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_state[6], 0x1F));
                     

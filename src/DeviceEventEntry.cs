@@ -39,9 +39,9 @@ namespace WalkMateNumber
                 int year = DateTime.UtcNow.Year;
                 if (!_maskflag)
                 {
-                    int q = year - BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[6], 0xC0));
-                    while (!DateTime.IsLeapYear(q)) q -= 1;
-                    year = q + BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[6], 0xC0));
+                    int leapyear = year - BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[6], 0xC0));
+                    while (!DateTime.IsLeapYear(leapyear)) leapyear -= 1;
+                    year = leapyear + BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[6], 0xC0));
                 }
                 int month = BitwiseByteOperations.BCDToInt(BitwiseByteOperations.GetMaskedValue(_data[7], 0x1F));
 
@@ -64,7 +64,7 @@ namespace WalkMateNumber
             get
             {
                 // The key bytes are taken as little-endian whatever the host order.
-                if (LBUSOperations._li)
+                if (LBUSOperations._littleendian)
                     return BitConverter.ToUInt32(_data, 0);
                 else
                     return BitConverter.ToUInt32(_data.Take(4).Reverse().ToArray(), 0);

@@ -43,7 +43,7 @@ namespace WalkMateNumber
         {
             get
             {
-                return LBUSOperations._li ? BitConverter.GetBytes(_data) : BitConverter.GetBytes(_data).Reverse().ToArray();
+                return LBUSOperations._littleendian ? BitConverter.GetBytes(_data) : BitConverter.GetBytes(_data).Reverse().ToArray();
             }
         }
 
@@ -58,7 +58,7 @@ namespace WalkMateNumber
         internal EventMarker(byte[] data = null)
         {
             if (data == null) data = new byte[] { 0x00, 0x00 };
-            _data = BitConverter.ToUInt16(LBUSOperations._li ? data : data.Reverse().ToArray(), 0);
+            _data = BitConverter.ToUInt16(LBUSOperations._littleendian ? data : data.Reverse().ToArray(), 0);
         }
 
         #endregion

@@ -40,7 +40,7 @@ namespace WalkMateNumber
         /// Multi-byte fields on the bus are little-endian. This flag decides when to reverse on the
         /// host.
         /// </summary>
-        internal static bool _li = BitConverter.IsLittleEndian;
+        internal static bool _littleendian = BitConverter.IsLittleEndian;
 
         #endregion
 
@@ -68,11 +68,11 @@ namespace WalkMateNumber
         {
             internal static byte[] Result(SendDelegate method, byte address, byte count)
             {
-                var substring = new List<byte>(header);
-                substring.Add(address);
-                substring.Add(count);
+                var command = new List<byte>(header);
+                command.Add(address);
+                command.Add(count);
                 // The answer is count data bytes plus a checksum byte, and callers receive both.
-                byte[] answer = method(AddXorCS(substring.ToArray()));
+                byte[] answer = method(AddXorCS(command.ToArray()));
                 if (answer != null && answer.Length == count + 1 && XorCSValid(answer))
                 {
                     return answer;
@@ -87,15 +87,15 @@ namespace WalkMateNumber
         {
             internal static byte[] Result(SendDelegate method, byte address, byte[] data, bool verify = true)
             {
-                var substring = new List<byte>(header);
-                substring.Add(address);
-                substring.Add((byte)data.Length);
+                var command = new List<byte>(header);
+                command.Add(address);
+                command.Add((byte)data.Length);
                 // The header is protected by its own checksum, and the device acknowledges with
                 // the XOR of the data alone.
-                substring.Add(XorCS(substring.ToArray()));
-                substring.AddRange(data);
+                command.Add(XorCS(command.ToArray()));
+                command.AddRange(data);
                 byte checksum = XorCS(data);
-                byte[] answer = method(substring.ToArray());
+                byte[] answer = method(command.ToArray());
 
                 if (answer != null && answer.Length == 1 && answer[0] == checksum)
                 {
@@ -120,10 +120,10 @@ namespace WalkMateNumber
         {
             internal static byte[] Result(SendDelegate method, ushort address, byte count)
             {
-                var substring = new List<byte>(header);
-                substring.AddRange(_li ? BitConverter.GetBytes(address) : BitConverter.GetBytes(address).Reverse());
-                substring.Add(count);
-                byte[] answer = method(AddXorCS(substring.ToArray()));
+                var command = new List<byte>(header);
+                command.AddRange(_littleendian ? BitConverter.GetBytes(address) : BitConverter.GetBytes(address).Reverse());
+                command.Add(count);
+                byte[] answer = method(AddXorCS(command.ToArray()));
                 if (answer != null && answer.Length == count + 1 && XorCSValid(answer))
                 {
                     return answer;
@@ -138,14 +138,14 @@ namespace WalkMateNumber
         {
             internal static byte[] Result(SendDelegate method, ushort address, byte[] data, bool verify = true)
             {
-                var substring = new List<byte>(header);
-                substring.AddRange(_li ? BitConverter.GetBytes(address) : BitConverter.GetBytes(address).Reverse());
-                substring.Add((byte)data.Length);
-                substring.Add(XorCS(substring.ToArray()));
-                substring.AddRange(data);
+                var command = new List<byte>(header);
+                command.AddRange(_littleendian ? BitConverter.GetBytes(address) : BitConverter.GetBytes(address).Reverse());
+                command.Add((byte)data.Length);
+                command.Add(XorCS(command.ToArray()));
+                command.AddRange(data);
                 byte checksum = XorCS(data);
 
-                byte[] answer = method(substring.ToArray());
+                byte[] answer = method(command.ToArray());
                 if (answer != null && answer.Length == 1 && answer[0] == checksum)
                 {
                     if (verify)

@@ -141,7 +141,7 @@ namespace WalkMateNumber
                 EventMarker em = a.ReadEventMarker();
                 DeviceClockState ds = a.ReadClockState();
                 DateTime initt = a.ReadInitDateTime();
-                DeviceBatteryState ds1 = DeviceBatteryState.Unknown;
+                DeviceBatteryState battery = DeviceBatteryState.Unknown;
                 // On overflow the marker has wrapped, so this count is reported as lost events and
                 // the full memory size is reported as stored.
                 int evcount = em.Address / 8;
@@ -149,10 +149,10 @@ namespace WalkMateNumber
                 // After a wrap at address 0 it is the last event of the memory. Without overflow
                 // and at address 0 there are no events, so the state stays Unknown.
                 if (em.Overflow)
-                    ds1 = a.ReadBatteryState((em.Address == 0) ? (ushort)(memsize * 8 - 8) : (ushort)(em.Address - 8), ds.MaskFlag);
+                    battery = a.ReadBatteryState((em.Address == 0) ? (ushort)(memsize * 8 - 8) : (ushort)(em.Address - 8), ds.MaskFlag);
                 else
                     if (em.Address != 0)
-                        ds1 = a.ReadBatteryState((ushort)(em.Address - 8), ds.MaskFlag);
+                        battery = a.ReadBatteryState((ushort)(em.Address - 8), ds.MaskFlag);
                 _uicontext.Send(new SendOrPostCallback(
                         d =>
                         {
@@ -164,7 +164,7 @@ namespace WalkMateNumber
                             OverflowLabel.Text = string.Format("{0}", em.Overflow ? string.Format("Память переполнена (потеряно событий: {0})", evcount) : "Переполнения памяти нет");
                             EventCountLabel.Text = string.Format("Событий в памяти: {0}", em.Overflow ? memsize : evcount);
                             BatteryLabel.Text = string.Format("Состояние батареи: {0}",
-                                ds1 == DeviceBatteryState.Normal ? "норма" : ds1 == DeviceBatteryState.Low ? "разряжена" : "неизвестно, нет событий");
+                                battery == DeviceBatteryState.Normal ? "норма" : battery == DeviceBatteryState.Low ? "разряжена" : "неизвестно, нет событий");
                             // ClockValue can throw on an invalid clock reading; the label then
                             // shows that the value is not valid instead of the whole read failing.
                             try
