@@ -151,8 +151,7 @@ namespace WalkMateNumber
         {
             lock (_exchangelock)
             {
-                byte[] answerdata;
-                answerdata = LBUSOperations.ReadEEPROM.Result(_sd, 0x00, 0x05);
+                byte[] answerdata = LBUSOperations.ReadEEPROM.Result(_sd, 0x00, 0x05);
                 // Year is stored as an offset from 2000, and seconds are not stored. For example,
                 // bytes 24,3,15,9,30 give 2024-03-15 09:30:00 UTC.
                 return new DateTime(2000 + answerdata[0], answerdata[1], answerdata[2], answerdata[3], answerdata[4], 0, DateTimeKind.Utc);
@@ -175,8 +174,7 @@ namespace WalkMateNumber
         {
             lock (_exchangelock)
             {
-                byte[] answer;
-                answer = LBUSOperations.ReadI2C.Result(_sd, ClockAddress, 0x10);
+                byte[] answer = LBUSOperations.ReadI2C.Result(_sd, ClockAddress, 0x10);
                 // Drops the trailing checksum byte, leaving 16 bytes of clock state.
                 return new DeviceClockState(answer.Take(answer.Length - 1).ToArray());
             }
@@ -224,7 +222,7 @@ namespace WalkMateNumber
             {
                 // Byte 8 holds the size in pages of 32 bytes times 8. For example, 16 gives
                 // 16*32*8 = 4096. The result is truncated to ushort, so 256 or more wraps.
-                ushort memsize = (ushort)((int)LBUSOperations.ReadEEPROM.Result(_sd, 0x08, 0x01)[0] * MemoryPageSize * 8);
+                ushort memsize = (ushort)(LBUSOperations.ReadEEPROM.Result(_sd, 0x08, 0x01)[0] * MemoryPageSize * 8);
                 // A probe read at the computed size must answer, or the size is rejected.
                 if (LBUSOperations.ReadI2C.Result(_sd, memsize, 0x01) == null)
                     throw new InvalidOperationException();

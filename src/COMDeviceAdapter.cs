@@ -253,7 +253,7 @@ namespace WalkMateNumber
 
             // Returns whatever has arrived, which may be empty. Callers check length and checksum.
             byte[] answer = new byte[_port.BytesToRead];
-            int readbytes = _port.Read(answer, 0, answer.Length);
+            _port.Read(answer, 0, answer.Length);
 
             return answer;
         }

@@ -161,7 +161,7 @@ namespace WalkMateNumber
                             // Chooses the Russian plural ending from the count; only 1024 gets the
                             // other ending.
                             MemorySizeLabel.Text = string.Format("Размер памяти: {0} событи{1}", memsize, (memsize==1024)?"я":"й");
-                            OverflowLabel.Text = string.Format("{0}", em.Overflow ? string.Format("Память переполнена (потеряно событий: {0})", evcount) : "Переполнения памяти нет");
+                            OverflowLabel.Text = em.Overflow ? string.Format("Память переполнена (потеряно событий: {0})", evcount) : "Переполнения памяти нет";
                             EventCountLabel.Text = string.Format("Событий в памяти: {0}", em.Overflow ? memsize : evcount);
                             BatteryLabel.Text = string.Format("Состояние батареи: {0}",
                                 battery == DeviceBatteryState.Normal ? "норма" : battery == DeviceBatteryState.Low ? "разряжена" : "неизвестно, нет событий");
@@ -435,7 +435,7 @@ namespace WalkMateNumber
                             IDeviceAdapter da = _ports.Find(item => item.Name == ControlPanel.Text);
                             Log("Инициализация, подождите...");
                             Hourglass(true);
-                            DateTime dt = da.InitDevice(DateTime.Now);
+                            da.InitDevice(DateTime.Now);
                             ShowDeviceData(da, false);
                             Log("Жезл инициализирован");
                             Hourglass(false);
