@@ -238,7 +238,7 @@ namespace WalkMateNumber
 
             // Events are 8 bytes each, so the pointer and the size must both sit on event
             // boundaries.
-            if (marker.Address % 8 != 0 || memsize % 8 != 0) throw new InvalidOperationException();
+            if (marker.Address % DeviceEventSize != 0 || memsize % DeviceEventSize != 0) throw new InvalidOperationException();
 
             ushort markadr = marker.Address;
             // Without overflow, events fill 0..marker. With overflow, the whole ring is full and

@@ -137,22 +137,22 @@ namespace WalkMateNumber
                 int devnum = a.ReadDeviceNumber();
                 // Sizes and addresses are divided by 8 because one event takes 8 bytes of memory;
                 // for example 32768 bytes give 4096 events.
-                int memsize = a.ReadI2CMemorySize() / 8;
+                int memsize = a.ReadI2CMemorySize() / AdapterBase.DeviceEventSize;
                 EventMarker em = a.ReadEventMarker();
                 DeviceClockState ds = a.ReadClockState();
                 DateTime initt = a.ReadInitDateTime();
                 DeviceBatteryState battery = DeviceBatteryState.Unknown;
                 // On overflow the marker has wrapped, so this count is reported as lost events and
                 // the full memory size is reported as stored.
-                int evcount = em.Address / 8;
+                int evcount = em.Address / AdapterBase.DeviceEventSize;
                 // Battery state comes from the last written event, 8 bytes before the marker.
                 // After a wrap at address 0 it is the last event of the memory. Without overflow
                 // and at address 0 there are no events, so the state stays Unknown.
                 if (em.Overflow)
-                    battery = a.ReadBatteryState((em.Address == 0) ? (ushort)(memsize * 8 - 8) : (ushort)(em.Address - 8), ds.MaskFlag);
+                    battery = a.ReadBatteryState((em.Address == 0) ? (ushort)((memsize - 1) * AdapterBase.DeviceEventSize) : (ushort)(em.Address - AdapterBase.DeviceEventSize), ds.MaskFlag);
                 else
                     if (em.Address != 0)
-                        battery = a.ReadBatteryState((ushort)(em.Address - 8), ds.MaskFlag);
+                        battery = a.ReadBatteryState((ushort)(em.Address - AdapterBase.DeviceEventSize), ds.MaskFlag);
                 _uicontext.Send(new SendOrPostCallback(
                         d =>
                         {
